@@ -274,9 +274,15 @@ public class RewindManager : Singleton<RewindManager>
 	IEnumerator WaitForSetAnimPoint(float t, RewindUnit obj, string animationName, RewindTimeData.PlayState playType) {
 		yield return new WaitForSeconds(t);
 		if (!IsRewinding) {
-			//added {RewData.Length - 2}, to ensure enough time to play animation from start
-			obj.RewData[obj.RewData.Length - 2].AnimationPoint = animationName;
-			obj.RewData[obj.RewData.Length - 2].AnimationPlayState = playType;
+			//one slot before the newest sample, to ensure enough time to play animation from start:
+			//{_prevStoreIndex} when wrapping, else {RewData.Length - 2}
+			if (WrappingEnabled) {
+				obj.RewData[_prevStoreIndex].AnimationPoint = animationName;
+				obj.RewData[_prevStoreIndex].AnimationPlayState = playType;
+			} else {
+				obj.RewData[obj.RewData.Length - 2].AnimationPoint = animationName;
+				obj.RewData[obj.RewData.Length - 2].AnimationPlayState = playType;
+			}
 		}	
 	}
 	

@@ -145,6 +145,9 @@ public class RewindUnit : MonoBehaviour {
 			// In wrapping mode the sample goes into the manager's current slot. Otherwise it goes
 			// to the last slot, after Yield shifts older samples down.
 			int loop_iX = RewindManager.CurrentStoreIndex;
+			// The ring reuses slots: the replaced sample's clip and creation marks go with it.
+			RewData[loop_iX].AnimationPoint = string.Empty;
+			RewData[loop_iX].JustInstantiated = false;
 			RewData[loop_iX].Position = this.gameObject.transform.position;
 			RewData[loop_iX].Rotation = this.gameObject.transform.rotation;
 			RewData[loop_iX].Scale = this.gameObject.transform.localScale;
