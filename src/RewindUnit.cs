@@ -41,13 +41,13 @@ public class RewindUnit : MonoBehaviour {
 		// slot just before the current one marks creation, so rewinding past it removes the unit.
 		if (_rewManager.GetComponent<RewindManager>().TimeToDestroyObj <= 0) {
 			if (RewindManager.WrappingEnabled) {
-				int loop_iX = RewindManager.CurrentStoreIndex - 1;
-				if (loop_iX < 0) {
+				int storeIndex = RewindManager.CurrentStoreIndex - 1;
+				if (storeIndex < 0) {
 					// This wraps to the last slot when CurrentStoreIndex is 0.
-					loop_iX = RewData.Length - 1;
+					storeIndex = RewData.Length - 1;
 				}
-				Debug.Log("adding rewindUnit, justInstantiated loop iX =" + loop_iX);
-				RewData[loop_iX].JustInstantiated = true;
+				Debug.Log("adding rewindUnit, justInstantiated loop iX =" + storeIndex);
+				RewData[storeIndex].JustInstantiated = true;
 			} else {
 				RewData[RewData.Length - 1].JustInstantiated = true;
 				Debug.Log("adding rewindUnit, justInstantiated loop iX = RewData.Length - 1");
@@ -144,18 +144,18 @@ public class RewindUnit : MonoBehaviour {
 		if (RewindManager.WrappingEnabled) {
 			// In wrapping mode the sample goes into the manager's current slot. Otherwise it goes
 			// to the last slot, after Yield shifts older samples down.
-			int loop_iX = RewindManager.CurrentStoreIndex;
+			int storeIndex = RewindManager.CurrentStoreIndex;
 			// The ring reuses slots: the replaced sample's clip and creation marks go with it.
-			RewData[loop_iX].AnimationPoint = string.Empty;
-			RewData[loop_iX].JustInstantiated = false;
-			RewData[loop_iX].Position = this.gameObject.transform.position;
-			RewData[loop_iX].Rotation = this.gameObject.transform.rotation;
-			RewData[loop_iX].Scale = this.gameObject.transform.localScale;
-			RewData[loop_iX].userFloat = UserFloat;
+			RewData[storeIndex].AnimationPoint = string.Empty;
+			RewData[storeIndex].JustInstantiated = false;
+			RewData[storeIndex].Position = this.gameObject.transform.position;
+			RewData[storeIndex].Rotation = this.gameObject.transform.rotation;
+			RewData[storeIndex].Scale = this.gameObject.transform.localScale;
+			RewData[storeIndex].userFloat = UserFloat;
 			if (this.rigidbody != null) {
-				RewData[loop_iX].RBAngularVelocity = this.rigidbody.angularVelocity;
-				RewData[loop_iX].RBVelocity = this.rigidbody.velocity;
-				RewData[loop_iX].RBVelocityMagnitude = this.rigidbody.velocity.magnitude;			
+				RewData[storeIndex].RBAngularVelocity = this.rigidbody.angularVelocity;
+				RewData[storeIndex].RBVelocity = this.rigidbody.velocity;
+				RewData[storeIndex].RBVelocityMagnitude = this.rigidbody.velocity.magnitude;			
 			}
 		} else {
 			RewData[RewData.Length - 1].Position = this.gameObject.transform.position;
