@@ -29,8 +29,7 @@ public class RewindUnit : MonoBehaviour {
 	{
 		_thisAnimNames = new List<string>();
 	
-		int a = (int)(_rewManager.MaxRewindDuration * _rewManager.AccuracyFactor);
-		RewData = new RewindTimeData[a];
+		RewData = new RewindTimeData[(int)(_rewManager.MaxRewindDuration * _rewManager.AccuracyFactor)];
 		
 		for (int i = 0; i < RewData.Length; i++) {
 			RewData[i] = new RewindTimeData();
