@@ -38,7 +38,7 @@ public class RewindUnit : MonoBehaviour {
 		
 		// A positive TimeToDestroyObj means the unit existed at recording start. Otherwise the
 		// slot just before the current one marks creation, so rewinding past it removes the unit.
-		if (_rewManager.GetComponent<RewindManager>().TimeToDestroyObj <= 0) {
+		if (_rewManager.TimeToDestroyObj <= 0) {
 			if (RewindManager.WrappingEnabled) {
 				int storeIndex = RewindManager.CurrentStoreIndex - 1;
 				if (storeIndex < 0) {
@@ -55,7 +55,7 @@ public class RewindUnit : MonoBehaviour {
 	
 		// These values must match RewindManager.Awake so unit sampling and manager indexing share
 		// one interval.
-		switch (_rewManager.GetComponent<RewindManager>().RecAccuracy)
+		switch (_rewManager.RecAccuracy)
 		{	
 			case RewindManager.Accuracy.High:
 				_accuracy = 0.1f;
