@@ -107,7 +107,7 @@ public class RewindManager : Singleton<RewindManager>
 		_prevStoreIndex = _listLength - 1;
 		_storeSize = 0;
 		LastRecRewPoint = _listLength - 1;
-		StartCoroutine(YieldCustomParam());
+		StartCoroutine(AdvanceStoreIndexes());
 		
 		RewUnits.ForEach(x => x.StartRecording());		
 	}
@@ -331,7 +331,7 @@ public class RewindManager : Singleton<RewindManager>
 		}
 	}
 
-	IEnumerator YieldCustomParam() {
+	IEnumerator AdvanceStoreIndexes() {
 		while (true) {
 			if (!IsRewinding && Enabled) {
 				IncStoreIndexes(1);

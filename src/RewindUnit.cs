@@ -22,7 +22,7 @@ public class RewindUnit : MonoBehaviour {
 	
 	public void StartRecording() {
 		InitObj();
-		StartCoroutine(Yield());
+		StartCoroutine(RecordSamples());
 	}
 	
 	public void InitObj()
@@ -142,7 +142,7 @@ public class RewindUnit : MonoBehaviour {
 	public void SetAllParam() {
 		if (RewindManager.WrappingEnabled) {
 			// In wrapping mode the sample goes into the manager's current slot. Otherwise it goes
-			// to the last slot, after Yield shifts older samples down.
+			// to the last slot, after RecordSamples shifts older samples down.
 			int storeIndex = RewindManager.CurrentStoreIndex;
 			// The ring reuses slots: the replaced sample's clip and creation marks go with it.
 			RewData[storeIndex].AnimationPoint = string.Empty;
@@ -183,7 +183,7 @@ public class RewindUnit : MonoBehaviour {
 		}
 	}
 	
-	IEnumerator Yield() {
+	IEnumerator RecordSamples() {
 		if (RewindManager.WrappingEnabled) {
 			while (true) {
 				if (!RewindManager.IsRewinding && RewindManager.Enabled && !RewindManager.Paused) {
